@@ -29,7 +29,7 @@ public class FMODBankManager
 		myEventInstancesDic = new Dictionary<string, EventInstance>();
 		// 启动时需要加载的banklist
 		myLaunchBankList = new List<string> {
-			"MasterBank.strings", "MasterBank", "music", "ui", "ambience", "footsteps", "hit"
+			"MasterBank.strings.bank", "MasterBank.bank", "music.bank", "ui.bank", "ambience.bank", "footsteps.bank", "hit.bank"
 		};
 		
 		//默认加载,却没有UNLoad的Banklist(victory/summon/selectcharacter...)
@@ -73,12 +73,10 @@ public class FMODBankManager
 		
 		if(FMODManager.GetInstances().IsBankExist(_victoryBankName)){
 			FMODUnity.RuntimeManager.LoadBank(_victoryBankName, false);
-			// This entry has no ".bank" suffix, while isUnLoadBank and ClearMultilLanguageBank
-			// both compare against it.
-			myLaunchBankList.Add(_language.ToLower()+"/victoryanimat");
+			myLaunchBankList.Add(_victoryBankName);
 		}else{
 			FMODUnity.RuntimeManager.LoadBank(_defaultVictoryBankName, false);
-			myLaunchBankList.Add(_defaultLanguage.ToLower()+"/victoryanimat");
+			myLaunchBankList.Add(_defaultVictoryBankName);
 		}
 	}
 	
@@ -317,9 +315,11 @@ public class FMODBankManager
 			{
 				_eventInstances = myEventInstancesDic[eventName];
 			
-				// A cached instance is restarted only when isValid() is false; a valid instance
+				// A cached instance is restarted only when it has stopped; a playing instance
 				// keeps playing and only gets the new parameter.
-				if(!_eventInstances.isValid()){
+				PLAYBACK_STATE _state;
+				_eventInstances.getPlaybackState(out _state);
+				if(_state == PLAYBACK_STATE.STOPPED){
 					_eventInstances.start();
 				}
 			
@@ -457,8 +457,8 @@ public class FMODBankManager
 			{
 				EventInstance _es = myEventInstancesDic[eventName];
 				_es.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
-				// The released instance stays in myEventInstancesDic under its key.
 				_es.release();
+				myEventInstancesDic.Remove(eventName);
 			}else{
 				EventInstance _es = FMODUnity.RuntimeManager.CreateInstance(eventName);
 				_es.stop(FMOD.Studio.STOP_MODE.ALLOWFADEOUT);
@@ -572,12 +572,14 @@ public class FMODBankManager
 			myActorBankList.Clear();
 		}
 		
-		string victoryBankName = _language.ToLower()+"/victoryanimat";
-		string victoryDefaultBankName = _defaultLanguage.ToLower()+"/victoryanimat";
+		string victoryBankName = _language.ToLower()+"/victoryanimat.bank";
+		string victoryDefaultBankName = _defaultLanguage.ToLower()+"/victoryanimat.bank";
 		
 		if(myLaunchBankList.Contains(victoryBankName)){
+			FMODUnity.RuntimeManager.UnloadBank(victoryBankName);
 			myLaunchBankList.Remove(victoryBankName);
 		}else if(myLaunchBankList.Contains(victoryDefaultBankName)){
+			FMODUnity.RuntimeManager.UnloadBank(victoryDefaultBankName);
 			myLaunchBankList.Remove(victoryDefaultBankName);
 		}
 	}

@@ -155,6 +155,9 @@ public class FMODBankManagerTests : IDisposable {
 		Assert.Same(click, audio.PlayBank("event:/ui/click@@volume@@0.3", true));
 		Assert.Equal(0.3f, click.Parameters["volume"]);
 		Assert.Equal(PLAYBACK_STATE.PLAYING, click.State);
+		click.stop(STOP_MODE.ALLOWFADEOUT);
+		Assert.Equal(PLAYBACK_STATE.PLAYING, audio.PlayBank("event:/ui/click", false).State);
+		Assert.Equal(1, Loads("ui"));
 		Assert.Equal(PLAYBACK_STATE.STOPPED, music.State);
 		Assert.False(music.isValid());
 		Assert.NotSame(music, audio.PlayBank("event:/music/theme", false));
@@ -213,6 +216,7 @@ public class FMODBankManagerTests : IDisposable {
 		audio.StopBank("event:/ui/click");
 		Assert.Equal((PLAYBACK_STATE.STOPPED, false), (click.State, click.isValid()));
 		Assert.Equal(PLAYBACK_STATE.PLAYING, theme.State);
+		Assert.NotSame(click, audio.PlayBank("event:/ui/click", false));
 		
 		audio.StopBank(null, true);
 		Assert.Equal((PLAYBACK_STATE.STOPPED, false), (theme.State, theme.isValid()));
