@@ -19,7 +19,7 @@ public class FMODManager
 	// 启动时是否被加载
 	private static bool isLoadBankOK = false;
 	
-	private static FMODManager instances;
+	private static FMODManager instance;
 	
 	//Name映射,用于在调用FMOD代码时处理
 	//key = Banks/MasterBank 
@@ -39,10 +39,10 @@ public class FMODManager
 	
 	//单态
 	public static FMODManager GetInstances() {
-		if (instances == null) {
-			instances = new FMODManager();
+		if (instance == null) {
+			instance = new FMODManager();
 		}
-		return instances;
+		return instance;
 	}
 	
 	public void clearBankFileName(){
@@ -71,8 +71,7 @@ public class FMODManager
 	/// prefix that SetBankFileName kept.
 	/// </summary>
 	public string GetBankFileName(string _bankName){
-		if(_bankName.EndsWith(".bank")){} 
-		else{
+		if(!_bankName.EndsWith(".bank")){
 			_bankName += ".bank";
 		}
 		
@@ -92,7 +91,6 @@ public class FMODManager
 	public void SetBankLoadPath(string _bankPath, string _loadPath){
 		string _bankName = _bankPath.Replace(".7z", ".bank");
 		_bankName = _bankName.Replace("audio/", string.Empty);
-		string _bankSuffix = _bankName.Substring(_bankName.LastIndexOf("."));
 		
 		if(bankFilePathDic.ContainsKey(_bankName)){
 			bankFilePathDic[_bankName] = _loadPath;
@@ -102,8 +100,7 @@ public class FMODManager
 	}
 	
 	public string GetBankLoadPath(string _bankName){
-		if(_bankName.EndsWith(".bank")){} 
-		else{
+		if(!_bankName.EndsWith(".bank")){
 			_bankName += ".bank";
 		}
 		
