@@ -91,8 +91,7 @@ public class FMODBankManager
 		}
 		
 		//如果不存在，就不加载，不然直接Load会Load出FMOD_ERROR
-		bool _isBankExist = FMODManager.GetInstances().IsBankExist(_bankName);
-		if(!_isBankExist){
+		if(!FMODManager.GetInstances().IsBankExist(_bankName)){
 			return;
 		}
 		
@@ -192,9 +191,8 @@ public class FMODBankManager
 	 * 查看List中是否存在此bank，如果存在此bank，返回的是不需要Load
 	 * */
 	public bool isUnLoadBank(string _bankName){
-		bool isUnLoad = false;
 		//如果开始Preload不成功，后面也不存在LoadBank
-		if((!FMODManager.GetInstances().getIsLoadBankOK())){
+		if(!FMODManager.GetInstances().getIsLoadBankOK()){
 			return true;
 		}
 		
@@ -214,7 +212,7 @@ public class FMODBankManager
 			return true;
 		}
 		
-		return isUnLoad;
+		return false;
 	}
 	
 	/// <summary>
