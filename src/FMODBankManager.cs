@@ -10,7 +10,7 @@ using FMOD.Studio;
 /// </summary>
 public class FMODBankManager
 {
-	private static FMODBankManager instances;
+	private static FMODBankManager instance;
 	
 	/// <summary>
 	/// One cached instance per event path; PlayBank reuses it instead of creating a new one on each
@@ -39,10 +39,10 @@ public class FMODBankManager
 	}
 	
 	public static FMODBankManager GetInstances() {
-		if (instances == null) {
-			instances = new FMODBankManager();
+		if (instance == null) {
+			instance = new FMODBankManager();
 		}
-		return instances;
+		return instance;
 	}
 	
 	/// <summary>
@@ -266,7 +266,7 @@ public class FMODBankManager
 			//加载bank FMOD_Error报错问题
 			LoadBankByEventName(_eventName);
 			
-			EventInstance _eventInstances = null;
+			EventInstance _eventInstance = null;
 		
 			// Regex.Split treats "@@" as a pattern; it has no regex metacharacters, so it splits
 			// literally.
@@ -311,27 +311,27 @@ public class FMODBankManager
 			if(myEventInstancesDic.ContainsKey(eventName) 
 				&& myEventInstancesDic[eventName] != null)
 			{
-				_eventInstances = myEventInstancesDic[eventName];
+				_eventInstance = myEventInstancesDic[eventName];
 			
 				// A cached instance is restarted only when it has stopped; a playing instance
 				// keeps playing and only gets the new parameter.
 				PLAYBACK_STATE _state;
-				_eventInstances.getPlaybackState(out _state);
+				_eventInstance.getPlaybackState(out _state);
 				if(_state == PLAYBACK_STATE.STOPPED){
-					_eventInstances.start();
+					_eventInstance.start();
 				}
 			
-				_eventInstances.setParameterValue(_parameterName, _parameterValue);
+				_eventInstance.setParameterValue(_parameterName, _parameterValue);
 			}else{
-				_eventInstances = FMODUnity.RuntimeManager.CreateInstance(eventName);
-				_eventInstances.start();
+				_eventInstance = FMODUnity.RuntimeManager.CreateInstance(eventName);
+				_eventInstance.start();
 				// When no "@@" parameter exists, this sets a parameter with an empty name.
-				_eventInstances.setParameterValue(_parameterName, _parameterValue);
+				_eventInstance.setParameterValue(_parameterName, _parameterValue);
 				
-				myEventInstancesDic.Add(eventName, _eventInstances);
+				myEventInstancesDic.Add(eventName, _eventInstance);
 			}
 			
-			return _eventInstances;
+			return _eventInstance;
 	}
 	
 	//取得FMODUnity.RuntimeManager.CreateInstance出来的Event
@@ -348,7 +348,7 @@ public class FMODBankManager
 			//加载bank FMOD_Error报错问题
 			LoadBankByEventName(_eventName);
 			
-			EventInstance _eventInstances = null;
+			EventInstance _eventInstance = null;
 		
 			string[] split = Regex.Split(_eventName, "@@", RegexOptions.IgnoreCase);
 		
@@ -364,13 +364,13 @@ public class FMODBankManager
 			if(myEventInstancesDic.ContainsKey(eventName) 
 				&& myEventInstancesDic[eventName] != null)
 			{
-				_eventInstances = myEventInstancesDic[eventName];
+				_eventInstance = myEventInstancesDic[eventName];
 			}
 			else{
-				_eventInstances = FMODUnity.RuntimeManager.CreateInstance(eventName);
+				_eventInstance = FMODUnity.RuntimeManager.CreateInstance(eventName);
 			}
 			
-			return _eventInstances;
+			return _eventInstance;
 	}
 	
 	/// <summary>
@@ -390,7 +390,7 @@ public class FMODBankManager
 			//加载bank FMOD_Error报错问题
 			LoadBankByEventNameMultilLanguage(_eventName, _language, _defaultLanguage);
 			
-			EventInstance _eventInstances = null;
+			EventInstance _eventInstance = null;
 		
 			string[] split = Regex.Split(_eventName, "@@", RegexOptions.IgnoreCase);
 		
@@ -406,13 +406,13 @@ public class FMODBankManager
 			if(myEventInstancesDic.ContainsKey(eventName) 
 				&& myEventInstancesDic[eventName] != null)
 			{
-				_eventInstances = myEventInstancesDic[eventName];
+				_eventInstance = myEventInstancesDic[eventName];
 			}
 			else{
-				_eventInstances = FMODUnity.RuntimeManager.CreateInstance(eventName);
+				_eventInstance = FMODUnity.RuntimeManager.CreateInstance(eventName);
 			}
 			
-			return _eventInstances;
+			return _eventInstance;
 	}
 
 	public void PlayOneShot(string _eventName, Vector3 position){
@@ -557,8 +557,8 @@ public class FMODBankManager
 	/// Mutes or unmutes only the music bus; the name says stop, but nothing is stopped.
 	/// </summary>
 	public void StopMusic(bool isMute){
-		Bus masterBus = FMODUnity.RuntimeManager.GetBus("bus:/music");
-		masterBus.setMute(isMute);
+		Bus musicBus = FMODUnity.RuntimeManager.GetBus("bus:/music");
+		musicBus.setMute(isMute);
 	}
 	
 	//在发送消息时，区分能正确区分语言并Load出来的Bank
